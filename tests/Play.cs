@@ -32,3 +32,9 @@ static class Play
 
     public static object Get(object on, string field) => on.GetType().GetField(field, Any).GetValue(on);
 }
+
+static class Output
+{
+    /// <summary>What each show printed, with the log lines that followed it.</summary>
+    public static string[] Shows(this string output) => output.Split("-- drawn at ")[1..];
+}
