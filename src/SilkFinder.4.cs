@@ -290,14 +290,16 @@ public partial class SilkFinder : BaseUnityPlugin
         if (Event.current.type == EventType.Repaint) lastMouse = mouse;
 
         Rect content = new Rect(0f, 0f, w, menuRows.Count * menuRowH);
-        menuScroll = GUI.BeginScrollView(new Rect(x, y, w, menuViewH), menuScroll, content, false, false, GUIStyle.none, GUIStyle.none);
+        // Only a mouse over the part of the list that is in view may select a row.
+        Rect view = new Rect(x, y, w, menuViewH);
+        bool inView = view.Contains(Event.current.mousePosition);
+        menuScroll = GUI.BeginScrollView(view, menuScroll, content, false, false, GUIStyle.none, GUIStyle.none);
         for (int i = 0; i < menuRows.Count; i++) {
             Row row = menuRows[i];
             Rect rr = new Rect(0f, i * menuRowH, w, menuRowH);
             // Inside the scroll view, Event.current.mousePosition is in content coordinates, the
-            // same space as rr; only the part scrolled into view counts.
-            if (moved && rr.Contains(Event.current.mousePosition)
-                && new Rect(menuScroll.x, menuScroll.y, w, menuViewH).Contains(Event.current.mousePosition)) menuSel = i;
+            // same space as rr.
+            if (moved && inView && rr.Contains(Event.current.mousePosition)) menuSel = i;
             bool sel = i == menuSel;
             Color col = sel ? new Color(1f, 0.98f, 0.93f, 1f) : new Color(0.93f, 0.91f, 0.86f, 0.5f);
             Glow(new Rect(0f, rr.y, nameW, menuRowH), row.name, colStyle, col, sel);
