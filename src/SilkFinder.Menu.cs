@@ -246,7 +246,7 @@ public partial class SilkFinder : BaseUnityPlugin
             whereW = Mathf.Max(whereW, colStyle.CalcSize(new GUIContent(row.where + (row.id == targetId ? "\u3000帶路中" : ""))).x);
         }
         // The total width is capped at 160 pixels less than the screen width.
-        float w = Mathf.Min(nameW + gap + countW + gap + whereW, (float)(Screen.width - 160));
+        float w = Mathf.Min(nameW + gap + countW + gap + whereW, Screen.width - 160f);
         float topH = fleurTop != null ? fleurTop.height * 0.8f * k : 0f;
         float botH = fleurBot != null ? fleurBot.height * 0.8f * k : 0f;
         float titleH = 44f * k;

@@ -60,16 +60,16 @@ public partial class SilkFinder : BaseUnityPlugin
     bool show = true;
 
     // 魚：同一份表，裡面已經有每一種的地點，選進來就當普通的目標使喚
-    readonly System.Collections.Generic.Dictionary<string, Rec> fishRecs =
-        new System.Collections.Generic.Dictionary<string, Rec>();
+    readonly Dictionary<string, Rec> fishRecs =
+        new Dictionary<string, Rec>();
     // 這間釣點去過了就先不再帶去
-    readonly System.Collections.Generic.HashSet<string> fishVisited =
-        new System.Collections.Generic.HashSet<string>();
+    readonly HashSet<string> fishVisited =
+        new HashSet<string>();
     /// <summary>
     /// Fish id → menu label, taken from an optional fifth F field with trailing 。 removed.
     /// </summary>
-    readonly System.Collections.Generic.Dictionary<string, string> fishHint =
-        new System.Collections.Generic.Dictionary<string, string>();
+    readonly Dictionary<string, string> fishHint =
+        new Dictionary<string, string>();
 
     /// <summary>
     /// Every line is split on | and typed by its first field: S|scene|saveName|zone|neighbours
@@ -81,7 +81,7 @@ public partial class SilkFinder : BaseUnityPlugin
     void LoadData() {
         try {
             string path = Path.Combine(Path.GetDirectoryName(Info.Location), "silkfinder_data.txt");
-            foreach (var line in File.ReadAllLines(path, System.Text.Encoding.UTF8)) {
+            foreach (var line in File.ReadAllLines(path, Encoding.UTF8)) {
                 var f = line.Split('|');
                 if (f[0] == "S" && f.Length >= 5) {
                     // 最後一欄可能是空的（這個房間沒有門），要原樣保留

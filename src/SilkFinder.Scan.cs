@@ -34,8 +34,8 @@ public partial class SilkFinder
         BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 
     // 遊戲物件的內部名字 → 看得懂的名稱（常見的，其他照原名顯示）
-    static readonly System.Collections.Generic.Dictionary<string, string> LightNames =
-        new System.Collections.Generic.Dictionary<string, string> {
+    static readonly Dictionary<string, string> LightNames =
+        new Dictionary<string, string> {
             {"Large Cocoon", "嗜絲蟲的繭"},
             {"pearl_clam_break_large", "裝滿珍珠的大蚌（像寶箱，打 4 下）"},
             {"Hornet Cocoon Corpse(Clone)", "你的繭（死掉時留下的，打破拿回念珠）"},
@@ -55,8 +55,8 @@ public partial class SilkFinder
         try {
             IList items = ActiveItemsField == null ? null : ActiveItemsField.GetValue(null) as IList;
             if (items == null) return;
-            System.Collections.Generic.Dictionary<string, int> counts = new System.Collections.Generic.Dictionary<string, int>();
-            System.Collections.Generic.List<string> order = new System.Collections.Generic.List<string>();
+            Dictionary<string, int> counts = new Dictionary<string, int>();
+            List<string> order = new List<string>();
             foreach (object o in items) {
                 // 自己標的不是遊戲的東西，不能算進去
                 if (o is FinderTarget || o is NavProxy) continue;
@@ -78,7 +78,7 @@ public partial class SilkFinder
                 counts[label]++;
             }
             if (order.Count == 0) return;
-            System.Collections.Generic.List<string> show = new System.Collections.Generic.List<string>();
+            List<string> show = new List<string>();
             foreach (string s in order) show.Add("\u3000" + s + (counts[s] > 1 ? " ×" + counts[s] : ""));
             gameLights = "尋寶儀其他的光（遊戲本來的）：\n" + string.Join("\n", show.ToArray());
         } catch (Exception e) { Logger.LogWarning("讀不到尋寶儀清單：" + e.Message); }
@@ -114,7 +114,7 @@ public partial class SilkFinder
 
         // Records already listed in this scan. Every matching enemy is still marked, but each
         // species is listed once, so three of one species give three marks and one line.
-        var seenRec = new System.Collections.Generic.HashSet<EnemyJournalRecord>();
+        var seenRec = new HashSet<EnemyJournalRecord>();
         try {
             // 日誌還沒滿的敵人：身上有「死亡反應」而且沒打滿＝該打
             foreach (var e in FindObjectsOfType<EnemyDeathEffects>()) {
