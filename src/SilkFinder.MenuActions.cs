@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 
 public partial class SilkFinder : BaseUnityPlugin
 {
-    private Texture2D icon;   // 標題畫面上的圖示（silkfinder_icon.png）
+    private Texture2D icon;               // 標題畫面上的圖示（silkfinder_icon.png）
     private SetVersionNumber verObj;      // 遊戲的版本號物件（跟它一起淡入淡出）
     private float verLook;                // 多久找一次
     private float iconAlpha;              // 只在 Layout 那一次更新
